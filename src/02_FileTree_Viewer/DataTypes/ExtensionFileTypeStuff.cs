@@ -1,0 +1,29 @@
+namespace DatScan
+{
+	enum ExtensionFileType
+	{
+		Unknown,
+
+		Executable,
+
+		Document,
+
+		Archive,
+
+		WindowsFile,
+
+		SourceCode,
+
+		BasicSourceCode,
+
+		Batch,
+
+		DiskImage,
+
+		DiscImage,
+
+		Cart,
+
+		AudioInterfaceLibrary
+	}
+}

@@ -1,0 +1,27 @@
+namespace DatScan
+{
+	enum ZipType
+	{
+		Default,
+
+		Executable,
+
+		ExecutableWithWindowsFiles,
+
+		Document,
+
+		SourceCode,
+
+		Basic,
+
+		Archive,
+
+		DiskImage,
+
+		Batch,
+
+		DiscImage,
+
+		Cart
+	}
+}
