@@ -265,7 +265,7 @@ namespace DatScan
             }
         }
 
-        public static string GetFileExtension(string filename, bool adjustCase) {
+        public static string GetFileExtension(string filename, bool adjustCase = false) {
             string extension = "";
             if (filename == null)
                 return extension;
