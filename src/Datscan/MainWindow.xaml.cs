@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using Microsoft.Win32;
 
 namespace DatScan
 {
@@ -16,6 +21,8 @@ namespace DatScan
 		private Dat dat;
 		private DirectoryScanner scanner;
 		private Comparer comparer;
+		private bool filterOn = false;
+		private bool sortByStatus = false;
 
 		public MainWindow()
 		{
@@ -28,6 +35,9 @@ namespace DatScan
 			Config.Read();
 			IgnoreList.Read();
 			dat = DatReader.Read();
+
+			Config.lastUsedPaths.CollectionChanged += (sender, e) => FillLastUsedPathMenus();
+			FillLastUsedPathMenus();
 		}
 
 		// EVENT HANDLERS
@@ -39,6 +49,169 @@ namespace DatScan
 		private void FindDuplicates_Click(object sender, RoutedEventArgs e)
 		{
 			ScanAndCompare(true);
+		}
+
+		private void Refresh_Click(object sender, RoutedEventArgs e)
+		{
+			if (comparer == null)
+				return;
+
+			RunInWorker(() =>
+			{
+				comparer.SetAlgorithm(Comparer.CompareAlgorithm.Update);
+				comparer.Compare();
+			}, ShowMainGrid);
+		}
+
+		private void RowsSelected_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+		{
+			e.CanExecute = SelectedRows().Count > 0;
+		}
+
+		private void Scanned_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+		{
+			e.CanExecute = comparer != null;
+		}
+
+		private void MainGridFix_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			ChangeSelectedZips(row => row.FixName());
+		}
+
+		private void MainGridRename_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			ChangeSelectedZips(RenameToMatchedSet);
+		}
+
+		private void MainGridMove_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			string path = Config.lastMoveCopyPath;
+			ChangeSelectedZips(row => row.Move(path));
+			Config.lastUsedPaths.Remove(path);
+			Config.lastUsedPaths.Insert(0, path);
+		}
+
+		private void MainGridDelete_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			if (MessageBox.Show("Delete the selected zips?", "Delete", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+				ChangeSelectedZips(row => row.Delete());
+		}
+
+		private void StatusFilter_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			StatusFilterDialog dialog = new StatusFilterDialog() { Owner = this };
+			if (dialog.ShowDialog() == true)
+			{
+				filterOn = true;
+				ShowMainGrid();
+			}
+		}
+
+		private void FilterOn_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			filterOn = true;
+			ShowMainGrid();
+		}
+
+		private void FilterOff_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			filterOn = false;
+			ShowMainGrid();
+		}
+
+		private void SortByStatus_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			sortByStatus = true;
+			ShowMainGrid();
+		}
+
+		private void About_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			MessageBox.Show("DatScan " + Assembly.GetExecutingAssembly().GetName().Version, "About DatScan", MessageBoxButton.OK, MessageBoxImage.Information);
+		}
+
+		private void SelectTab_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			TabItem[] tabs = { TabFiles, TabDat, TabInfo, TabSettings, TabPaths };
+			RoutedCommand[] commands = { Command.SelectTabFiles, Command.SelectTabDat, Command.SelectTabInfo, Command.SelectTabSettings, Command.SelectTabPaths };
+			MainTabControl.SelectedItem = tabs[Array.IndexOf(commands, e.Command)];
+		}
+
+		private void FindDatProblems_Executed(object sender, ExecutedRoutedEventArgs e)
+		{
+			dat.FindProblematicDuplicates();
+		}
+
+		private void MoveToCollection_Click(object sender, RoutedEventArgs e)
+		{
+			ChangeSelectedZips(row => row.MoveToCollection(Config.collectionPath, Config.collectionHasYears));
+		}
+
+		private void MoveToAlternateCollection_Click(object sender, RoutedEventArgs e)
+		{
+			ChangeSelectedZips(row => row.MoveToCollection(Config.alternateCollectionPath, Config.alternateCollectionHasYears));
+		}
+
+		private void MoveToPath_Click(object sender, RoutedEventArgs e)
+		{
+			string path = ((CustomPathMenuItem)sender).PathPath;
+			ChangeSelectedZips(row => row.Move(path));
+		}
+
+		private void Copy_Click(object sender, RoutedEventArgs e)
+		{
+			foreach (GridData row in SelectedRows())
+				row.Copy(Config.lastMoveCopyPath);
+		}
+
+		private void CopyToPath_Click(object sender, RoutedEventArgs e)
+		{
+			foreach (GridData row in SelectedRows())
+				row.Copy(((CustomPathMenuItem)sender).PathPath);
+		}
+
+		private void ExtractToDosBox_Click(object sender, RoutedEventArgs e)
+		{
+			foreach (GridData row in SelectedRows())
+				row.ExtractToDosBox();
+		}
+
+		private void Open_Click(object sender, RoutedEventArgs e)
+		{
+			foreach (GridData row in SelectedRows())
+				row.Open();
+		}
+
+		private void OpenLocation_Click(object sender, RoutedEventArgs e)
+		{
+			foreach (GridData row in SelectedRows())
+				row.OpenLocation();
+		}
+
+		private void MergeZips_Click(object sender, RoutedEventArgs e)
+		{
+			List<GridData> rows = SelectedRows();
+			if (rows.Count > 0 && !Util.MergeZips(rows.Select(row => row.GetZipNameForComparer(comparer)).ToList()))
+				MessageBox.Show("The zips could not be merged.", Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+		}
+
+		private void ExportMainGrid_Click(object sender, RoutedEventArgs e)
+		{
+			if (SelectedRows().Count > 0)
+				ExportGridToCSV(MainGrid);
+		}
+
+		private void AddToDat_Click(object sender, RoutedEventArgs e)
+		{
+			List<GridData> rows = SelectedRows();
+			if (rows.Count == 0)
+				return;
+
+			string datPath = Config.GetAdditionalDatFilePath();
+			if (new DatWriter(rows.Select(row => row.GetFullPathForComparer(comparer)).ToList(), scanner.zipCollection).AddToDat(datPath))
+				MessageBox.Show("The zips were added to " + datPath + ".", Properties.Resources.FileWritten, MessageBoxButton.OK, MessageBoxImage.Information);
+			else
+				MessageBox.Show("The zips could not be added to " + datPath + ".", Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
 		}
 
 		private void MainGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -94,10 +267,78 @@ namespace DatScan
 			});
 		}
 
+		private List<GridData> SelectedRows()
+		{
+			return comparer == null ? new List<GridData>() : MainGrid.SelectedItems.Cast<GridData>().ToList();
+		}
+
+		/// <summary>
+		/// Changes the files of the selected zips, marks the changed ones as dirty and compares them again.
+		/// </summary>
+		private void ChangeSelectedZips(Func<GridData, bool> change)
+		{
+			List<GridData> rows = SelectedRows();
+			if (rows.Count == 0)
+				return;
+
+			foreach (GridData row in rows)
+			{
+				if (change(row))
+					row.MarkAsDirty(comparer);
+			}
+
+			comparer.SetAlgorithm(Comparer.CompareAlgorithm.CleanDirty);
+			comparer.Compare();
+			ShowMainGrid();
+		}
+
+		private bool RenameToMatchedSet(GridData row)
+		{
+			if (row.MatchedSet == null || row.StatusColor == GlobalVars.COLOR_UNMATCHED)
+				return false;
+
+			string newName = string.IsNullOrEmpty(Config.renamePattern) ? row.MatchedSet : dat.GetPatternName(row.MatchedSet);
+			if (row.Rename(newName))
+				return true;
+
+			return File.Exists(row.CurrentFullPath.Replace(row.CurrentZipName, newName))
+				&& MessageBox.Show(newName + " exists already. Rename to a copy of it?", "Rename", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes
+				&& row.Rename(newName, false);
+		}
+
+		private void FillLastUsedPathMenus()
+		{
+			MoveToMenu.Items.Clear();
+			CopyToMenu.Items.Clear();
+			for (int i = 0; i < Config.lastUsedPaths.Count; i++)
+			{
+				MoveToMenu.Items.Add(NewPathMenuItem(i, MoveToPath_Click));
+				CopyToMenu.Items.Add(NewPathMenuItem(i, CopyToPath_Click));
+			}
+		}
+
+		private static CustomPathMenuItem NewPathMenuItem(int index, RoutedEventHandler click)
+		{
+			string path = Config.lastUsedPaths[index];
+			CustomPathMenuItem item = new CustomPathMenuItem() { PathIndex = index, PathName = path, PathPath = path, Header = path };
+			item.Click += click;
+			return item;
+		}
+
+		private static void ExportGridToCSV(DataGrid grid)
+		{
+			SaveFileDialog dialog = new SaveFileDialog() { Filter = "CSV files (*.csv)|*.csv", DefaultExt = ".csv" };
+			if (dialog.ShowDialog() == true)
+				Util.ExportGridToCSV(grid, dialog.FileName);
+		}
+
 		private void ShowMainGrid()
 		{
 			List<GridData> rows = comparer.result.GetGridDataList();
-			if (Config.automaticallySortByStatus)
+			if (filterOn)
+				rows = rows.Where(row => GlobalVars.FilteredStatuses.Any(status => status.Description == row.StatusDescription)).ToList();
+
+			if (Config.automaticallySortByStatus || sortByStatus)
 				rows.Sort((x, y) => GridData.CompareStatus(x, y, true));
 
 			MainGrid.ItemsSource = rows;
