@@ -34,7 +34,7 @@ namespace DatScan
 
 			Config.Read();
 			IgnoreList.Read();
-			dat = DatReader.Read();
+			ReadDat();
 
 			Config.lastUsedPaths.CollectionChanged += (sender, e) => FillLastUsedPathMenus();
 			FillLastUsedPathMenus();
@@ -208,10 +208,107 @@ namespace DatScan
 				return;
 
 			string datPath = Config.GetAdditionalDatFilePath();
-			if (new DatWriter(rows.Select(row => row.GetFullPathForComparer(comparer)).ToList(), scanner.zipCollection).AddToDat(datPath))
-				MessageBox.Show("The zips were added to " + datPath + ".", Properties.Resources.FileWritten, MessageBoxButton.OK, MessageBoxImage.Information);
-			else
-				MessageBox.Show("The zips could not be added to " + datPath + ".", Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+			ShowDatWritten(new DatWriter(rows.Select(row => row.GetFullPathForComparer(comparer)).ToList(), scanner.zipCollection).AddToDat(datPath), datPath);
+		}
+
+		private void CreateDat_Click(object sender, RoutedEventArgs e)
+		{
+			if (scanner == null)
+				return;
+
+			DatHeader header = new DatHeader() { SetCount = scanner.zipCollection.GetZipCount(), Date = DateTime.Now.ToShortDateString() };
+			DatHeaderDialog dialog = new DatHeaderDialog(ref header) { Owner = this };
+			SaveFileDialog saveDialog = new SaveFileDialog() { Filter = "Dat files (*.dat)|*.dat", DefaultExt = ".dat" };
+			if (dialog.ShowDialog() != true || saveDialog.ShowDialog() != true)
+				return;
+
+			DirectoryScanner scannedZips = scanner;
+			string datPath = saveDialog.FileName;
+			bool written = false;
+			RunInWorker(() => written = new DatWriter(scannedZips, worker, dialog.datHeader).CreateDat(datPath), () => ShowDatWritten(written, datPath));
+		}
+
+		private void DetailGrid_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+		{
+			DetailGridData detail = DetailGrid.SelectedItem as DetailGridData;
+			DeleteFileMenuItem.IsEnabled = detail != null && detail.AllowFileDeletion();
+			IdentifyMenuItem.IsEnabled = detail != null && detail.AllowIdentification();
+		}
+
+		private void OpenFile_Click(object sender, RoutedEventArgs e)
+		{
+			if (MainGrid.SelectedItem is GridData row)
+				row.OpenZipContent(DetailGrid.SelectedItem as DetailGridData);
+		}
+
+		private void DeleteFile_Click(object sender, RoutedEventArgs e)
+		{
+			GridData row = MainGrid.SelectedItem as GridData;
+			DetailGridData detail = DetailGrid.SelectedItem as DetailGridData;
+			if (row == null || detail == null
+				|| MessageBox.Show("Delete " + detail.Filename + " from " + row.CurrentZipName + "?", "Delete file", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes
+				|| !row.DeleteZipContent(detail))
+				return;
+
+			string zipPath = row.GetFullPathForComparer(comparer);
+			comparer.result.DeleteFileFromZip(zipPath, detail);
+			ShowMainGrid();
+			MainGrid.SelectedItem = ((List<GridData>)MainGrid.ItemsSource).Find(shown => shown.GetFullPathForComparer(comparer) == zipPath);
+		}
+
+		private void AddToIgnoreList_Click(object sender, RoutedEventArgs e)
+		{
+			if (DetailGrid.SelectedItem is DetailGridData detail)
+				IgnoreList.AddFile(detail.GetAsSimpleFile());
+		}
+
+		private void RemoveFromIgnoreList_Click(object sender, RoutedEventArgs e)
+		{
+			if (DetailGrid.SelectedItem is DetailGridData detail)
+				IgnoreList.RemoveFile(detail.GetAsSimpleFile());
+		}
+
+		private void Identify_Click(object sender, RoutedEventArgs e)
+		{
+			if (!(DetailGrid.SelectedItem is DetailGridData detail))
+				return;
+
+			TextDialog dialog = new TextDialog() { Owner = this, Title = "Identify " + detail.Filename };
+			dialog.Maintext.Text = dat.GetMatchingFileInformationText(new FileInfo(detail.Filename, detail.Checksum, detail.Size));
+			dialog.ShowDialog();
+		}
+
+		private void ReloadDat_Click(object sender, RoutedEventArgs e)
+		{
+			ReadDat();
+		}
+
+		private void MergeDat_Click(object sender, RoutedEventArgs e)
+		{
+			string datPath = Config.GetMergedDatFilePath();
+			bool written;
+			try
+			{
+				written = new DatWriter(dat).CreateDat(datPath);
+			}
+			catch (Exception)
+			{
+				written = false;
+			}
+
+			ShowDatWritten(written, datPath);
+		}
+
+		private void ExportDatViewGrid_Click(object sender, RoutedEventArgs e)
+		{
+			if (DatViewGrid.SelectedItems.Count > 0)
+				ExportGridToCSV(DatViewGrid);
+		}
+
+		private void DatViewGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			DatViewMainGridData set = DatViewGrid.SelectedItem as DatViewMainGridData;
+			DatViewDetailGrid.ItemsSource = set != null ? dat.GetDatViewDetailGridDataList(set.Set) : null;
 		}
 
 		private void MainGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -304,6 +401,21 @@ namespace DatScan
 			return File.Exists(row.CurrentFullPath.Replace(row.CurrentZipName, newName))
 				&& MessageBox.Show(newName + " exists already. Rename to a copy of it?", "Rename", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes
 				&& row.Rename(newName, false);
+		}
+
+		private void ReadDat()
+		{
+			dat = DatReader.Read();
+			DatViewGrid.ItemsSource = dat.GetDatViewMainGridDataList();
+			TabInfo.DataContext = dat.Header;
+		}
+
+		private static void ShowDatWritten(bool written, string datPath)
+		{
+			if (written)
+				MessageBox.Show("The dat was written to " + datPath + ".", Properties.Resources.FileWritten, MessageBoxButton.OK, MessageBoxImage.Information);
+			else
+				MessageBox.Show("The dat could not be written to " + datPath + ".", Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
 		}
 
 		private void FillLastUsedPathMenus()

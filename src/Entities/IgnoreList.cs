@@ -16,15 +16,25 @@ namespace DatScan
 		{
 			bool ignore = false;
 			List<string> list2;
+			string baseName = file.Name.ToUpperInvariant();
+
+			try
+			{
+				// The list holds the names as AddFile and Read store them
+				baseName = Path.GetFileName(baseName);
+			}
+			catch
+			{
+			}
 
 			if (list.TryGetValue(file.Checksum, out list2))
 			{
-				ignore = list2.Contains(file.Name) || list2.Contains(PLACEHOLDER);
+				ignore = list2.Contains(baseName) || list2.Contains(PLACEHOLDER);
 			}
 
 			if (!ignore && list.TryGetValue(PLACEHOLDER, out list2))
 			{
-				ignore = list2.Contains(file.Name) || list2.Contains(PLACEHOLDER);
+				ignore = list2.Contains(baseName) || list2.Contains(PLACEHOLDER);
 			}
 
 			return ignore;
