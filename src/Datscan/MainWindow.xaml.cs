@@ -23,6 +23,7 @@ namespace DatScan
 		private Comparer comparer;
 		private bool filterOn = false;
 		private bool sortByStatus = false;
+		private readonly GlobalVars.ScoreMode[] scoreModes = { GlobalVars.ScoreMode.ScoreModeCount, GlobalVars.ScoreMode.ScoreModeSize, GlobalVars.ScoreMode.ScoreModeWeight, GlobalVars.ScoreMode.ScoreModeAll };
 
 		public MainWindow()
 		{
@@ -35,6 +36,11 @@ namespace DatScan
 			Config.Read();
 			IgnoreList.Read();
 			ReadDat();
+			UpdateUIFromConfig();
+			TextBlockPatternVariables.Text = string.Join(Environment.NewLine, GlobalVars.PATTERN_VARIABLE_NAME, GlobalVars.PATTERN_VARIABLE_NAME_SUBTITLE_FIX,
+				GlobalVars.PATTERN_VARIABLE_YEAR, GlobalVars.PATTERN_VARIABLE_TAG_SPACE, GlobalVars.PATTERN_VARIABLE_TAGS, GlobalVars.PATTERN_VARIABLE_TAGS_WITH_SPACES,
+				GlobalVars.PATTERN_VARIABLE_SOFT_TAG_SPACE, GlobalVars.PATTERN_VARIABLE_SOFT_TAGS, GlobalVars.PATTERN_VARIABLE_SOFT_TAGS_WITH_SPACES,
+				GlobalVars.PATTERN_VARIABLE_COMPANIES, GlobalVars.PATTERN_VARIABLE_GENRES, GlobalVars.PATTERN_VARIABLE_VERIFIED, GlobalVars.PATTERN_VARIABLE_VERIFIED_WITH_SPACE);
 
 			Config.lastUsedPaths.CollectionChanged += (sender, e) => FillLastUsedPathMenus();
 			FillLastUsedPathMenus();
@@ -280,6 +286,7 @@ namespace DatScan
 
 		private void ReloadDat_Click(object sender, RoutedEventArgs e)
 		{
+			UpdateConfigFromUI();
 			ReadDat();
 		}
 
@@ -331,6 +338,7 @@ namespace DatScan
 
 		private void Window_Closing(object sender, CancelEventArgs e)
 		{
+			UpdateConfigFromUI();
 			Config.Write();
 			IgnoreList.Save();
 			Util.CleanUpTempFiles();
@@ -348,6 +356,7 @@ namespace DatScan
 
 		private void ScanAndCompare(bool findDuplicates)
 		{
+			UpdateConfigFromUI();
 			DirectoryScanner newScanner = new DirectoryScanner(new List<string>() { Config.scanPath }, worker);
 			Comparer newComparer = null;
 			RunInWorker(() =>
@@ -360,6 +369,7 @@ namespace DatScan
 			{
 				scanner = newScanner;
 				comparer = newComparer;
+				filterOn = false; // the new comparer has cleared the filtered statuses
 				ShowMainGrid();
 			});
 		}
@@ -442,6 +452,71 @@ namespace DatScan
 			SaveFileDialog dialog = new SaveFileDialog() { Filter = "CSV files (*.csv)|*.csv", DefaultExt = ".csv" };
 			if (dialog.ShowDialog() == true)
 				Util.ExportGridToCSV(grid, dialog.FileName);
+		}
+
+		private void UpdateUIFromConfig()
+		{
+			CheckBoxSearchRecursively.IsChecked = Config.searchRecursively;
+			CheckBoxColorResults.IsChecked = Config.colorResults;
+			CheckBoxAlwaysMatchBestMatch.IsChecked = Config.alwaysMatchBestMatch;
+			CheckBoxUseIonicZip.IsChecked = Config.useIonicZip;
+			CheckBoxIncludePathNames.IsChecked = Config.includePathNamesInSortForDatCreation;
+			CheckBoxUseIgnoreList.IsChecked = Config.useIgnoreList;
+			CheckBoxAutomaticallySortByStatus.IsChecked = Config.automaticallySortByStatus;
+			CheckBoxOnlyCompareExecutableFiles.IsChecked = Config.onlyCompareExecutableFiles;
+			CheckBoxIgnoreNonExecutableFiles.IsChecked = Config.ignoreNonExecutableFiles;
+			CheckBoxMergeMatchingFileNames.IsChecked = Config.mergeMatchingFileNames;
+			CheckBoxHideOriginalsInDuplicateMode.IsChecked = Config.hideOriginalsInDuplicateMode;
+			CheckBoxSuppressDatMessages.IsChecked = Config.suppressDatMessages;
+			ComboBoxScoreMode.SelectedIndex = Array.IndexOf(scoreModes, Config.scoreMode);
+			TxtBoxRenamePattern.Text = Config.renamePattern;
+
+			TxtBoxScanPath.Text = Config.scanPath;
+			TxtBoxDosBoxTestPath.Text = Config.dosBoxTestPath;
+			TxtBoxCollectionPath.Text = Config.collectionPath;
+			CheckBoxCollectionHasYears.IsChecked = Config.collectionHasYears;
+			TxtBoxAlternateCollectionPath.Text = Config.alternateCollectionPath;
+			CheckBoxAlternateCollectionHasYears.IsChecked = Config.alternateCollectionHasYears;
+			TxtBoxLastMoveCopyPath.Text = Config.lastMoveCopyPath;
+			TxtBoxDatFilePath.Text = Config.datFilePath;
+			TxtBoxAlternateDatFilePath.Text = Config.alternateDatFilePath;
+			CheckBoxUseAlternateDatFile.IsChecked = Config.useAlternateDatFile;
+			TxtBoxDatsetPath.Text = Config.datsetPath;
+			CheckBoxUseDatset.IsChecked = Config.useDatset;
+		}
+
+		private void UpdateConfigFromUI()
+		{
+			Config.searchRecursively = CheckBoxSearchRecursively.IsChecked == true;
+			Config.colorResults = CheckBoxColorResults.IsChecked == true;
+			Config.alwaysMatchBestMatch = CheckBoxAlwaysMatchBestMatch.IsChecked == true;
+			Config.useIonicZip = CheckBoxUseIonicZip.IsChecked == true;
+			Config.includePathNamesInSortForDatCreation = CheckBoxIncludePathNames.IsChecked == true;
+			Config.useIgnoreList = CheckBoxUseIgnoreList.IsChecked == true;
+			Config.automaticallySortByStatus = CheckBoxAutomaticallySortByStatus.IsChecked == true;
+			Config.onlyCompareExecutableFiles = CheckBoxOnlyCompareExecutableFiles.IsChecked == true;
+			Config.ignoreNonExecutableFiles = CheckBoxIgnoreNonExecutableFiles.IsChecked == true;
+			Config.mergeMatchingFileNames = CheckBoxMergeMatchingFileNames.IsChecked == true;
+			Config.hideOriginalsInDuplicateMode = CheckBoxHideOriginalsInDuplicateMode.IsChecked == true;
+			Config.suppressDatMessages = CheckBoxSuppressDatMessages.IsChecked == true;
+			Config.scoreMode = scoreModes[Math.Max(0, ComboBoxScoreMode.SelectedIndex)];
+			Config.renamePattern = TxtBoxRenamePattern.Text;
+
+			Config.scanPath = TxtBoxScanPath.Text;
+			Config.dosBoxTestPath = TxtBoxDosBoxTestPath.Text;
+			Config.collectionPath = TxtBoxCollectionPath.Text;
+			Config.collectionHasYears = CheckBoxCollectionHasYears.IsChecked == true;
+			Config.alternateCollectionPath = TxtBoxAlternateCollectionPath.Text;
+			Config.alternateCollectionHasYears = CheckBoxAlternateCollectionHasYears.IsChecked == true;
+			Config.lastMoveCopyPath = TxtBoxLastMoveCopyPath.Text;
+			Config.datFilePath = TxtBoxDatFilePath.Text;
+			Config.alternateDatFilePath = TxtBoxAlternateDatFilePath.Text;
+			Config.useAlternateDatFile = CheckBoxUseAlternateDatFile.IsChecked == true;
+			Config.datsetPath = TxtBoxDatsetPath.Text;
+			Config.useDatset = CheckBoxUseDatset.IsChecked == true;
+
+			if (Config.useIgnoreList)
+				IgnoreList.Read();
 		}
 
 		private void ShowMainGrid()
