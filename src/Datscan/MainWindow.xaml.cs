@@ -113,15 +113,9 @@ namespace DatScan
 			}
 		}
 
-		private void FilterOn_Executed(object sender, ExecutedRoutedEventArgs e)
+		private void Filter_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			filterOn = true;
-			ShowMainGrid();
-		}
-
-		private void FilterOff_Executed(object sender, ExecutedRoutedEventArgs e)
-		{
-			filterOn = false;
+			filterOn = e.Command == Command.FilterOn;
 			ShowMainGrid();
 		}
 
