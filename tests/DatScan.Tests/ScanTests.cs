@@ -88,6 +88,27 @@ namespace DatScan.Tests
         }
 
         [Fact]
+        public void CommandLineWithoutAFolderPrintsUsageAndWritesNothing()
+        {
+            string dat = Path.Combine(folder, "new.dat");
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                CommandLineHandler.HandleCommand(new[] { dat });
+                CommandLineHandler.HandleCommand(new[] { dat, folder, Path.Combine(folder, "missing") });
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal(2, output.ToString().Split('\n').Count(line => line.StartsWith("Usage: DatScan.exe <dat to write> <folder>")));
+            Assert.False(File.Exists(dat));
+        }
+
+        [Fact]
         public void DotNetZipAndSystemZipGiveTheSameFiles()
         {
             ZipCollection system = Scan(true, false);
