@@ -80,6 +80,7 @@ namespace DatScan
             foreach (string rawLine in File.ReadLines(datPath))
             {
                 string line = rawLine.Trim();
+                System.Text.RegularExpressions.Match fileMatch = fileRegExp.Match(line);
                 if (line == "DOSCenter (")
                 {
                     inHeader = true;
@@ -107,9 +108,9 @@ namespace DatScan
                 {
                     setName = line.Substring(6, line.Length - 7);
                 }
-                else if (files != null && fileRegExp.IsMatch(line))
+                else if (files != null && fileMatch.Success)
                 {
-                    GroupCollection groups = fileRegExp.Match(line).Groups;
+                    GroupCollection groups = fileMatch.Groups;
                     files.Add(new FileInfo(groups[1].Value, groups[4].Value.ToLowerInvariant(), int.Parse(groups[2].Value, CultureInfo.InvariantCulture))
                     {
                         Date = DateTime.ParseExact(groups[3].Value, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
