@@ -306,6 +306,13 @@ namespace DatScan
 				ExportGridToCSV(DatViewGrid);
 		}
 
+		private void MainTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			// The grids' and the combo box's SelectionChanged bubble up here too
+			if (e.Source == MainTabControl && (e.RemovedItems.Contains(TabSettings) || e.RemovedItems.Contains(TabPaths)))
+				UpdateConfigFromUI();
+		}
+
 		private void DatViewGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			DatViewMainGridData set = DatViewGrid.SelectedItem as DatViewMainGridData;
@@ -374,7 +381,7 @@ namespace DatScan
 		}
 
 		/// <summary>
-		/// Changes the files of the selected zips, marks the changed ones as dirty and compares them again.
+		/// Changes the files of the selected zips, marks the ones that moved or are gone as dirty and compares them again.
 		/// </summary>
 		private void ChangeSelectedZips(Func<GridData, bool> change)
 		{
@@ -384,7 +391,8 @@ namespace DatScan
 
 			foreach (GridData row in rows)
 			{
-				if (change(row))
+				string path = row.CurrentFullPath;
+				if (change(row) && (row.CurrentFullPath != path || !File.Exists(path)))
 					row.MarkAsDirty(comparer);
 			}
 
@@ -399,6 +407,9 @@ namespace DatScan
 				return false;
 
 			string newName = string.IsNullOrEmpty(Config.renamePattern) ? row.MatchedSet : dat.GetPatternName(row.MatchedSet);
+			if (newName == "")
+				return false; // the matched set is not in the loaded dat
+
 			if (row.Rename(newName))
 				return true;
 
