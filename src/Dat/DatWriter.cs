@@ -262,7 +262,7 @@ namespace DatScan
                 }
                 catch (Exception)
                 {
-                    writer.WriteLine("WARNING: Set {0} not added to DAT. Please check if the filename is duplicated.", zip.Key);
+                    Console.WriteLine("WARNING: Set {0} not added to DAT. Please check if the filename is duplicated.", zip.Key);
                 }
             }
         }

@@ -211,11 +211,16 @@ namespace DatScan
             }
 
             CRCZipMap.Remove(file.Checksum);
+            bool removedOnce = false;
             foreach (string tempZip in zipsWithCheckum)
             {
-                if (tempZip != zip)
+                if (tempZip != zip || removedOnce)
                 {
                     AddChecksum(file.Checksum, tempZip);
+                }
+                else
+                {
+                    removedOnce = true; // other files of the zip may have the same checksum
                 }
             }
         }

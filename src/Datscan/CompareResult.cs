@@ -116,7 +116,7 @@ namespace DatScan
 				switch (match.status)
 				{
 					case Match.MatchStatus.Perfect:
-						if (Config.hideOriginalsInDuplicateMode)
+						if (isDuplicateMode && Config.hideOriginalsInDuplicateMode)
 						{
 							continue;
 						}

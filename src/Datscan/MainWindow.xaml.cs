@@ -245,7 +245,7 @@ namespace DatScan
 		{
 			GridData row = MainGrid.SelectedItem as GridData;
 			DetailGridData detail = DetailGrid.SelectedItem as DetailGridData;
-			if (row == null || detail == null
+			if (row == null || detail == null || worker.IsBusy
 				|| MessageBox.Show("Delete " + detail.Filename + " from " + row.CurrentZipName + "?", "Delete file", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes
 				|| !row.DeleteZipContent(detail))
 				return;
@@ -386,8 +386,8 @@ namespace DatScan
 		private void ChangeSelectedZips(Func<GridData, bool> change)
 		{
 			List<GridData> rows = SelectedRows();
-			if (rows.Count == 0)
-				return;
+			if (rows.Count == 0 || worker.IsBusy)
+				return; // a scan or refresh is still working on the comparer
 
 			foreach (GridData row in rows)
 			{
@@ -413,7 +413,7 @@ namespace DatScan
 			if (row.Rename(newName))
 				return true;
 
-			return File.Exists(row.CurrentFullPath.Replace(row.CurrentZipName, newName))
+			return File.Exists(row.CurrentFullPath.Substring(0, row.CurrentFullPath.Length - row.CurrentZipName.Length) + newName)
 				&& MessageBox.Show(newName + " exists already. Rename to a copy of it?", "Rename", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes
 				&& row.Rename(newName, false);
 		}

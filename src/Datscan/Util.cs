@@ -172,10 +172,12 @@ namespace DatScan
                 return true; // renaming using save name, everything is ok
 
             // Find out what the new full path will be
-            string newFullPath = currentFullPath.Replace(currentName, newName);
+            string newFullPath = currentFullPath.Substring(0, currentFullPath.Length - currentName.Length) + newName;
 
-            // In case the new zip does already exist
-            if (File.Exists(newFullPath)) {
+            bool wasFilenameOnlyCaseChange = newName.ToUpper(CultureInfo.InvariantCulture).Equals(currentName.ToUpper(CultureInfo.InvariantCulture)); // if just setting case is changed this is a special case 
+
+            // In case the new zip does already exist (a case change finds the zip itself on a case-insensitive file system)
+            if (File.Exists(newFullPath) && wasFilenameOnlyCaseChange == false) {
                 if (manual == true)
                     return false;
 
@@ -183,16 +185,14 @@ namespace DatScan
 
             }
 
-            bool wasFilenameOnlyCaseChange = newName.ToUpper(CultureInfo.InvariantCulture).Equals(currentName.ToUpper(CultureInfo.InvariantCulture)); // if just setting case is changed this is a special case 
-
             if (File.Exists(currentFullPath) == false || (File.Exists(newFullPath) && wasFilenameOnlyCaseChange == false))
                 return false;
 
             // Make the correction
             bool success;
             if (wasFilenameOnlyCaseChange) {
-                string backupName = currentName.Replace(".zip", ".bak");
-                string backupFullPath = currentFullPath.Replace(currentName, backupName);
+                string backupName = Path.ChangeExtension(currentName, ".bak");
+                string backupFullPath = currentFullPath.Substring(0, currentFullPath.Length - currentName.Length) + backupName;
 
                 if (File.Exists(backupFullPath))
                 {
@@ -234,8 +234,8 @@ namespace DatScan
             if (File.Exists(targetPath) == false)
                 return;
 
-            newName = newName.Replace(".zip", " (Copy #1).zip");
-            targetPath = targetPath.Replace(".zip", " (Copy #1).zip");
+            newName = Path.ChangeExtension(newName, null) + " (Copy #1)" + Path.GetExtension(newName);
+            targetPath = Path.ChangeExtension(targetPath, null) + " (Copy #1)" + Path.GetExtension(targetPath);
             int count = 2;
             while (File.Exists(targetPath)) {
                 newName = newName.Replace("(Copy #" + (count - 1), "(Copy #" + (count));
@@ -323,6 +323,10 @@ namespace DatScan
             }
             catch (Exception) {
                 return false;
+            }
+            finally {
+                if (Directory.Exists(srcDir))
+                    Directory.Delete(srcDir, true);
             }
         }
 

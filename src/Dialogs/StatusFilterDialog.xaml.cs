@@ -20,11 +20,12 @@ namespace DatScan
 			foreach (StatusItem statusItem in CompareResult.GetStatusItemList())
 				statuses.Add(statusItem);
 
+			this.StatusFilterListBox.ItemsSource = statuses;
+
 			// Preselect all selected statuses prior to displaying the filter dialog (never may be empty)
 			foreach (StatusItem statusItem in GlobalVars.FilteredStatuses)
 				this.StatusFilterListBox.SelectedItems.Add(statusItem);
 
-			this.StatusFilterListBox.ItemsSource = statuses;
 			if (GlobalVars.FilteredStatuses.Count > 0) {
 				this.StatusFilterListBox.Focus();
 			}

@@ -8,7 +8,7 @@ namespace DatScan
 	{
 		public static readonly Brush COLOR_DEFAULT = SystemColors.WindowBrush;
 		public static readonly Brush COLOR_PERFECT = Brushes.LimeGreen;
-		public static readonly Brush COLOR_PERFECT_EXECUTABLES = Brushes.Orange;
+		public static readonly Brush COLOR_PERFECT_EXECUTABLES = Brushes.Gold;
 		public static readonly Brush COLOR_DUPLICATE = Brushes.Orange;
 		public static readonly Brush COLOR_WRONGNAME = Brushes.YellowGreen;
 		public static readonly Brush COLOR_IRRELEVANT_DIFF = Brushes.LawnGreen;

@@ -170,7 +170,7 @@ namespace DatScan
 			}
 
 			// Assign the new path
-			this.CurrentFullPath = this.CurrentFullPath.Replace(this.CurrentZipName, newName);
+			this.CurrentFullPath = this.CurrentFullPath.Substring(0, this.CurrentFullPath.Length - this.CurrentZipName.Length) + newName;
 			this.CurrentZipName = newName;
 
 			// Update UI

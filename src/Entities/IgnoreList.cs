@@ -55,11 +55,12 @@ namespace DatScan
 
 			// Already loaded, and we ignore a reload request??? This also ensures that the cached list
 			// will not be overwritten by the local list, if no save has been chosen (edited, updated list)
-			if (list.Count > 0 && !forceUpdate)
+			if ((list.Count > 0 || changed) && !forceUpdate)
 				return;
 
 			try
 			{
+				list.Clear();
 				using (StreamReader sr = new StreamReader(IGNORE_FILE, GlobalVars.UTF_8_WITH_BOM))
 				{
 					while (!sr.EndOfStream)

@@ -72,6 +72,11 @@ namespace DatScan.Tests
             Assert.Equal("old", File.ReadAllText(Path.Combine(target, "a.zip")));
 
             Assert.False(Util.MoveFile(Path.Combine(folder, "missing.zip"), Path.Combine(target, "b.zip")));
+
+            // Not only .zip names get a copy number.
+            File.WriteAllText(Path.Combine(target, "b.ZIP"), "old");
+            Assert.True(Util.CopyFile(WriteFile("b.ZIP", "new"), Path.Combine(target, "b.ZIP")));
+            Assert.Equal("new", File.ReadAllText(Path.Combine(target, "b (Copy #1).ZIP")));
         }
 
         [Fact]
@@ -90,19 +95,23 @@ namespace DatScan.Tests
             ScanTests.WriteZip(Path.Combine(folder, one), ("ONE.EXE", "1"));
             ScanTests.WriteZip(Path.Combine(folder, "two.zip"), ("TWO.TXT", "2"));
 
-            Assert.True(Util.MergeZips(new List<string> { one, "two.zip" }));
-            using (ZipArchive merged = ZipFile.OpenRead(Path.Combine(folder, "_merged_" + one)))
-            {
-                Assert.Equal(new[] { "ONE.EXE", "TWO.TXT" }, merged.Entries.Select(entry => entry.FullName).OrderBy(name => name));
-            }
-
+            string temp = Path.Combine(Path.GetTempPath(), one);
             try
             {
+                // A merge with a missing zip fails and leaves no temporary folder that would stop the next merge.
                 Assert.False(Util.MergeZips(new List<string> { one, "missing.zip" }));
+                Assert.False(Directory.Exists(temp));
+                Assert.True(Util.MergeZips(new List<string> { one, "two.zip" }));
             }
             finally
             {
-                Directory.Delete(Path.Combine(Path.GetTempPath(), one), true);
+                if (Directory.Exists(temp))
+                    Directory.Delete(temp, true);
+            }
+
+            using (ZipArchive merged = ZipFile.OpenRead(Path.Combine(folder, "_merged_" + one)))
+            {
+                Assert.Equal(new[] { "ONE.EXE", "TWO.TXT" }, merged.Entries.Select(entry => entry.FullName).OrderBy(name => name));
             }
         }
 

@@ -489,7 +489,7 @@ namespace DatScan {
 				expected = matchedFile.Key;
 				have = matchedFile.Value;
 
-				namesMatch = expected.Name.Equals(have.Name);
+				bool namesMatch = expected.Name.Equals(have.Name);
 				bool olderDate = have.Date.Date > expected.Date.Date;
 
 
