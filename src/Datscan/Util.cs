@@ -172,7 +172,8 @@ namespace DatScan
                 return true; // renaming using save name, everything is ok
 
             // Find out what the new full path will be
-            string newFullPath = currentFullPath.Substring(0, currentFullPath.Length - currentName.Length) + newName;
+            string folderPath = currentFullPath.Substring(0, currentFullPath.Length - currentName.Length);
+            string newFullPath = folderPath + newName;
 
             bool wasFilenameOnlyCaseChange = newName.ToUpper(CultureInfo.InvariantCulture).Equals(currentName.ToUpper(CultureInfo.InvariantCulture)); // if just setting case is changed this is a special case 
 
@@ -192,7 +193,7 @@ namespace DatScan
             bool success;
             if (wasFilenameOnlyCaseChange) {
                 string backupName = Path.ChangeExtension(currentName, ".bak");
-                string backupFullPath = currentFullPath.Substring(0, currentFullPath.Length - currentName.Length) + backupName;
+                string backupFullPath = folderPath + backupName;
 
                 if (File.Exists(backupFullPath))
                 {
