@@ -477,13 +477,13 @@ namespace DatScan
             List<string> addedChecksums = new List<string>();
             Dictionary<string, int> zipChecksumsCounter = new Dictionary<string, int>();
             Dictionary<string, int> setChecksumsCounter = new Dictionary<string, int>();
-            int tmp = 0;
+            int countZip = 0;
             int countSet = 0;
 
             foreach (FileInfo zipFile in zip.Value)
             {
-                zipChecksumsCounter.TryGetValue(zipFile.Checksum, out tmp);
-                zipChecksumsCounter[zipFile.Checksum] = tmp + 1;
+                zipChecksumsCounter.TryGetValue(zipFile.Checksum, out countZip);
+                zipChecksumsCounter[zipFile.Checksum] = countZip + 1;
             }
 
             foreach (FileInfo setFile in setFiles)
@@ -498,17 +498,17 @@ namespace DatScan
                     !addedChecksums.Contains(file.Checksum))
                 {
                     addedChecksums.Add(file.Checksum);
-                    zipChecksumsCounter.TryGetValue(file.Checksum, out tmp);
+                    zipChecksumsCounter.TryGetValue(file.Checksum, out countZip);
                     setChecksumsCounter.TryGetValue(file.Checksum, out countSet);
-                    if (tmp > 1 && countSet != 0)
+                    if (countZip > 1 && countSet != 0)
                     {
                         chosenMatch.RecalculateScore = true;
 
                         FixWeightForChecksum(ref chosenMatch, file.Checksum, zip, countSet);
                         int diff;
-                        if (tmp > countSet)
+                        if (countZip > countSet)
                             diff = countSet - 1;
-                        else diff = tmp - 1;
+                        else diff = countZip - 1;
 
                         if (Config.scoreMode == GlobalVars.ScoreMode.ScoreModeSize || Config.scoreMode == GlobalVars.ScoreMode.ScoreModeAll)
                         {

@@ -205,10 +205,10 @@ namespace DatScan {
 				int expectedCount = 0;
 				int checkCount = 0;
 
-				if (checksumExpectedCount.TryGetValue(checksum, out checkCount)) {
-					if (checksumCheckCount.TryGetValue(checksum, out expectedCount)) {
-						if (expectedCount > checkCount) {
-							actualMatches.Add(checksum, checkCount);
+				if (checksumExpectedCount.TryGetValue(checksum, out expectedCount)) {
+					if (checksumCheckCount.TryGetValue(checksum, out checkCount)) {
+						if (checkCount > expectedCount) {
+							actualMatches.Add(checksum, expectedCount);
 						}
 					}
 				}
@@ -220,20 +220,20 @@ namespace DatScan {
 				List<string> foundNames = new List<string>();
 				foreach (FileInfo checkFile in zipCollection.GetFiles(zipFullPath)) {
 					currentCount = 0;
-					int expectedCount = 0;
+					int checkCount = 0;
 					if (actualMatches.TryGetValue(checkFile.Checksum, out currentCount)) {
 						if (currentCount > 0) { // Is dupe
 							var expectedFiles = dat.GetFiles(setName, checkFile.Checksum);
 							foreach (FileInfo expectedFile in expectedFiles) {
 								if (expectedFile.Name == checkFile.Name) { // If there is an expected file with this CRC32 and with this filename
-									if (checksumCheckCount.TryGetValue(checkFile.Checksum, out expectedCount)) {
-										if (expectedCount == currentCount) {
+									if (checksumCheckCount.TryGetValue(checkFile.Checksum, out checkCount)) {
+										if (checkCount == currentCount) {
 											if (!foundNames.Contains(checkFile.Name)) {
 												SurplusDuplicateFiles.Add(checkFile);
 												foundNames.Add(checkFile.Name);
 											}
 										} else {
-											checksumCheckCount[checkFile.Checksum] = expectedCount + 1;
+											checksumCheckCount[checkFile.Checksum] = checkCount + 1;
 										}
 									} else {
 										checksumCheckCount.Add(checkFile.Checksum, 1);
@@ -246,20 +246,20 @@ namespace DatScan {
 
 				foreach (FileInfo checkFile in zipCollection.GetFiles(zipFullPath)) {
 					currentCount = 0;
-					int expectedCount = 0;
+					int checkCount = 0;
 					if (actualMatches.TryGetValue(checkFile.Checksum, out currentCount)) {
 						if (currentCount > 0) { // Is dupe
 							var expectedFiles = dat.GetFiles(setName, checkFile.Checksum);
 							foreach (FileInfo expectedFile in expectedFiles) {
 								if (expectedFile.Name != checkFile.Name) { // Find a dupe file which is apparently missing and ignore it
-									if (checksumCheckCount.TryGetValue(checkFile.Checksum, out expectedCount)) {
-										if (expectedCount == currentCount) {
+									if (checksumCheckCount.TryGetValue(checkFile.Checksum, out checkCount)) {
+										if (checkCount == currentCount) {
 											if (!foundNames.Contains(checkFile.Name)) {
 												SurplusDuplicateFiles.Add(checkFile);
 												foundNames.Add(checkFile.Name);
 											}
 										} else {
-											checksumCheckCount[checkFile.Checksum] = expectedCount + 1;
+											checksumCheckCount[checkFile.Checksum] = checkCount + 1;
 										}
 									} else {
 										checksumCheckCount.Add(checkFile.Checksum, 1);

@@ -662,7 +662,7 @@ namespace DatScan
         {
             Dictionary<string, bool> checksums = new Dictionary<string, bool>();
             List<string> duplicates = new List<string>();
-            bool notBeingEmpty;
+            bool isExecutable;
             string textResult = "";
 
             try
@@ -686,11 +686,11 @@ namespace DatScan
                                 continue;
                             }
 
-                            if (!checksums.TryGetValue(file.Checksum, out notBeingEmpty))
+                            if (!checksums.TryGetValue(file.Checksum, out isExecutable))
                             {
                                 checksums.Add(file.Checksum, Util.IsExecutableFile(file.Name));
                             }
-                            else if (notBeingEmpty)
+                            else if (isExecutable)
                             {
                                 duplicates.Add(file.Checksum);
                             }

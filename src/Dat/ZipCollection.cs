@@ -204,15 +204,15 @@ namespace DatScan
             }
 
             // Remove the key from the multi value.
-            string[] zipsWithCheckum = GetZips(file.Checksum);
-            if (zipsWithCheckum == null)
+            string[] zipsWithChecksum = GetZips(file.Checksum);
+            if (zipsWithChecksum == null)
             {
                 return;
             }
 
             CRCZipMap.Remove(file.Checksum);
             bool removedOnce = false;
-            foreach (string tempZip in zipsWithCheckum)
+            foreach (string tempZip in zipsWithChecksum)
             {
                 if (tempZip != zip || removedOnce)
                 {

@@ -273,7 +273,7 @@ namespace DatScan
 
 		private static Predicate<Match> ByZipFullPath(string zipFullPath)
 		{
-			return delegate (Match Match) { return Match.zipFullPath == zipFullPath; };
+			return delegate (Match match) { return match.zipFullPath == zipFullPath; };
 		}
 
 		private List<DetailGridData> GetUnmatchedDetailGridDataList(string zipFullPath)

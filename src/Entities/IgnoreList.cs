@@ -15,7 +15,7 @@ namespace DatScan
 		public static bool IgnoreFile(FileInfo file)
 		{
 			bool ignore = false;
-			List<string> list2;
+			List<string> filenames;
 			string baseName = file.Name.ToUpperInvariant();
 
 			try
@@ -27,14 +27,14 @@ namespace DatScan
 			{
 			}
 
-			if (list.TryGetValue(file.Checksum, out list2))
+			if (list.TryGetValue(file.Checksum, out filenames))
 			{
-				ignore = list2.Contains(baseName) || list2.Contains(PLACEHOLDER);
+				ignore = filenames.Contains(baseName) || filenames.Contains(PLACEHOLDER);
 			}
 
-			if (!ignore && list.TryGetValue(PLACEHOLDER, out list2))
+			if (!ignore && list.TryGetValue(PLACEHOLDER, out filenames))
 			{
-				ignore = list2.Contains(baseName) || list2.Contains(PLACEHOLDER);
+				ignore = filenames.Contains(baseName) || filenames.Contains(PLACEHOLDER);
 			}
 
 			return ignore;
@@ -146,11 +146,11 @@ namespace DatScan
 
 		private static bool Add(string checksum, string filename)
 		{
-			List<string> list2;
-			if (list.TryGetValue(checksum, out list2))
+			List<string> filenames;
+			if (list.TryGetValue(checksum, out filenames))
 			{
-				if(!list2.Contains(filename)) {
-					list2.Add(filename);
+				if(!filenames.Contains(filename)) {
+					filenames.Add(filename);
 					return true;
 				}
 
@@ -158,22 +158,22 @@ namespace DatScan
 			}
 
 			// Doesn't exist -> new entry
-			list2 = new List<string>();
-			list2.Add(filename);
+			filenames = new List<string>();
+			filenames.Add(filename);
 
-			list.Add(checksum, list2);
+			list.Add(checksum, filenames);
 			return true;
 		}
 
 		private static bool Remove(string checksum, string filename)
 		{
-			List<string> list2;
-			if (list.TryGetValue(checksum, out list2) && list2.Contains(filename))
+			List<string> filenames;
+			if (list.TryGetValue(checksum, out filenames) && filenames.Contains(filename))
 			{
-				if (list2.Count <= 1)
+				if (filenames.Count <= 1)
 					list.Remove(checksum); 
 				else
-					list2.Remove(filename);
+					filenames.Remove(filename);
 
 				return true;
 			}
