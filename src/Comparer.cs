@@ -274,7 +274,7 @@ namespace DatScan
                 double hitRateAsCount = (double)hitCounts[setName] / dat.GetFileCount(setName) * 100;
                 double hitRateAsSize = (double)hitSizes[setName] / dat.GetSetSize(setName) * 100;
                 double hitRateAsWeight = (double)hitWeights[setName] / dat.GetSetWeight(setName) * 100;
-                hitRates[setName] = (hitRateAsCount + hitRateAsSize + hitRateAsWeight) / 3;
+                hitRates[setName] = (hitRateAsCount + hitRateAsSize + hitRateAsWeight) / GlobalVars.SCORE_MODE_COUNT;
                 if (entry.Value > maxPointsMatch.TotalPoints)
                 {
                     maxPointsMatch.TotalPoints = entry.Value;

@@ -119,19 +119,19 @@ namespace DatScan {
 
 			switch (Config.scoreMode) {
 				case GlobalVars.ScoreMode.ScoreModeAll:
-					this.hitPercentage = (Math.Max(0, (int)(((double)this.countMatches / (double)dat.GetFileCount(setName) * 100d))) +
-						Math.Max(0, (int)(((double)sizeOfMatches / (double)dat.GetSetSize(setName) * 100d))) + 
-						Math.Max(0, (int)(((double)weightedPoints / (double)dat.GetSetWeight(setName) * 100d)))) / 3;
+					this.hitPercentage = (Math.Max(0, (int)((double)this.countMatches / dat.GetFileCount(setName) * 100)) +
+						Math.Max(0, (int)((double)sizeOfMatches / dat.GetSetSize(setName) * 100)) + 
+						Math.Max(0, (int)((double)weightedPoints / dat.GetSetWeight(setName) * 100))) / GlobalVars.SCORE_MODE_COUNT;
 					break;
 				case GlobalVars.ScoreMode.ScoreModeSize:
-					this.hitPercentage = Math.Max(0, (int)(((double)sizeOfMatches / (double)dat.GetSetSize(setName) * 100d)));
+					this.hitPercentage = Math.Max(0, (int)((double)sizeOfMatches / dat.GetSetSize(setName) * 100));
 					break;
 				case GlobalVars.ScoreMode.ScoreModeWeight:
-					this.hitPercentage = Math.Max(0, (int)(((double)weightedPoints / (double)dat.GetSetWeight(setName) * 100d)));
+					this.hitPercentage = Math.Max(0, (int)((double)weightedPoints / dat.GetSetWeight(setName) * 100));
 					break;
 				case GlobalVars.ScoreMode.ScoreModeCount:
 				default:
-					this.hitPercentage = Math.Max(0, (int)(((double)this.countMatches / (double)dat.GetFileCount(setName) * 100d)));
+					this.hitPercentage = Math.Max(0, (int)((double)this.countMatches / dat.GetFileCount(setName) * 100));
 					break;
 			}
 
@@ -403,7 +403,7 @@ namespace DatScan {
 				return;
 			}
 
-			if(MissingFiles.ElementAt(0).Name.Equals("FILE_ID.DIZ", StringComparison.OrdinalIgnoreCase)) {
+			if(MissingFiles.ElementAt(0).Name.Equals(GlobalVars.FILE_ID_DIZ, StringComparison.OrdinalIgnoreCase)) {
 				this.onlyMissingFileIdDiz = true;
 			}
 		}
@@ -421,7 +421,7 @@ namespace DatScan {
 			AllToCheck.AddRange(KnownFiles);
 
 			foreach (FileInfo file in AllToCheck) {
-				if (file.Name.Equals("FILE_ID.DIZ", StringComparison.OrdinalIgnoreCase))
+				if (file.Name.Equals(GlobalVars.FILE_ID_DIZ, StringComparison.OrdinalIgnoreCase))
 					continue;
 				if (!IgnoreList.IgnoreFile(file))
 					return;

@@ -400,19 +400,19 @@ namespace DatScan
             string softTagsWithSpaces = dvmgd.SoftTags.Count > 0 ? "[" + string.Join("] [", dvmgd.SoftTags) + "]" : "";
 
             return Config.renamePattern
-                .Replace(":name:", dvmgd.Name)
-                .Replace(":name_fix_subtitle:", nameFixSubtitle)
-                .Replace(":year:", dvmgd.YearText)
-                .Replace(":tag_space:", dvmgd.Tags.Count > 0 ? " " : "")
-                .Replace(":tags:", tagsWithoutSpaces)
-                .Replace(":tags_with_spaces:", tagsWithSpaces)
-                .Replace(":soft_tag_space:", dvmgd.SoftTags.Count > 0 ? " " : "")
-                .Replace(":soft_tags:", softTagsWithoutSpaces)
-                .Replace(":soft_tags_with_spaces:", softTagsWithSpaces)
-                .Replace(":companies:", dvmgd.Companies)
-                .Replace(":genres:", dvmgd.Genres)
-                .Replace(":verified:", dvmgd.Verified ? "[!]" : "")
-                .Replace(":verified_with_space:", dvmgd.Verified ? " [!]" : "");
+                .Replace(GlobalVars.PATTERN_VARIABLE_NAME, dvmgd.Name)
+                .Replace(GlobalVars.PATTERN_VARIABLE_NAME_SUBTITLE_FIX, nameFixSubtitle)
+                .Replace(GlobalVars.PATTERN_VARIABLE_YEAR, dvmgd.YearText)
+                .Replace(GlobalVars.PATTERN_VARIABLE_TAG_SPACE, dvmgd.Tags.Count > 0 ? " " : "")
+                .Replace(GlobalVars.PATTERN_VARIABLE_TAGS, tagsWithoutSpaces)
+                .Replace(GlobalVars.PATTERN_VARIABLE_TAGS_WITH_SPACES, tagsWithSpaces)
+                .Replace(GlobalVars.PATTERN_VARIABLE_SOFT_TAG_SPACE, dvmgd.SoftTags.Count > 0 ? " " : "")
+                .Replace(GlobalVars.PATTERN_VARIABLE_SOFT_TAGS, softTagsWithoutSpaces)
+                .Replace(GlobalVars.PATTERN_VARIABLE_SOFT_TAGS_WITH_SPACES, softTagsWithSpaces)
+                .Replace(GlobalVars.PATTERN_VARIABLE_COMPANIES, dvmgd.Companies)
+                .Replace(GlobalVars.PATTERN_VARIABLE_GENRES, dvmgd.Genres)
+                .Replace(GlobalVars.PATTERN_VARIABLE_VERIFIED, dvmgd.Verified ? "[!]" : "")
+                .Replace(GlobalVars.PATTERN_VARIABLE_VERIFIED_WITH_SPACE, dvmgd.Verified ? " [!]" : "");
         }
 
         /// <summary>

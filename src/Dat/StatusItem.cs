@@ -8,9 +8,8 @@ namespace DatScan
         public string Description { get; private set; }
         public Brush Color { get; private set; }
 
-        public StatusItem(string description, Brush color)
+        public StatusItem(string description, Brush color) : this()
         {
-            this = default(StatusItem);
             Description = description;
             Color = color;
         }

@@ -237,7 +237,7 @@ namespace DatScan
 				configurationVariableNode.SelectSingleNode("datmodelowcountlimit").InnerText = ConvertIntToString(datModeLowCountLimit);
 				configurationVariableNode.SelectSingleNode("datmodelowcountrate").InnerText = ConvertIntToString(datModeLowCountRateThreshold);
 
-				File.WriteAllText("config.xml", string.Empty);
+				File.WriteAllText(xmlFilePath, string.Empty);
 				using (FileStream fileStream = new FileStream(xmlFilePath, FileMode.Open, FileAccess.Write, FileShare.Read))
 				{
 					xDoc.Save(fileStream);

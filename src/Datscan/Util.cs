@@ -337,9 +337,9 @@ namespace DatScan
                 return fileWeight;
 
             if (IsExecutableFile(filename))
-                fileWeight = 5;
+                fileWeight = GlobalVars.WEIGHTED_SCORE_EXECUTABLES;
             else
-                fileWeight = 1;
+                fileWeight = GlobalVars.WEIGHTED_SCORE_DEFAULT;
 
             fileWeightCache.Add(filename, fileWeight);
             return fileWeight;
